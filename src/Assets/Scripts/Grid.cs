@@ -268,6 +268,10 @@ public class Grid : MonoBehaviour {
             placingWell = !placingWell;
             placingRally = false;
         }
+        if (Input.GetKeyDown("t")) {
+            placingRally = !placingRally;
+            placingWell = false;
+        }
         if (Input.GetKeyDown("e")) {
             queen.SpawnGuard();
             placingWell = false;

@@ -91,7 +91,7 @@ public class Guard : MonoBehaviour
             }
         }
 
-        if (adjusting || target != null || health < maxHealth) {
+        if (adjusting || target != null || health < maxHealth || Grid.rallyPoint != null) {
             rb.AddForce(direction * speed);
         }
     }
