@@ -23,7 +23,7 @@ public class Food : MonoBehaviour
     }
 
     void Update() {
-        if (size < 100 && Time.time > growthTime) {
+        if ((size < 100 || !alive) && Time.time > growthTime) {
             if (!alive) {
                 alive = true;
                 renderChild.gameObject.SetActive(true);
