@@ -194,7 +194,7 @@ public class Scene
         foreach (var g in Guard.guardList)
             Mark(map, g.transform, 'g');
         foreach (var b in BadGuy.badGuyList)
-            if (b.GetComponent<Wolf>() != null || b.GetComponent<Digger>() != null)
+            if (b != hive.gameObject)
                 Mark(map, b.transform, b.GetComponent<Wolf>() != null ? 'w' : 'd');
 
         var text = new StringBuilder($"food {gui.foodText.text}  harvesters {gui.hCount.text}  builders {gui.wCount.text}  guards {gui.gCount.text}  camera {camera.transform.position}\n");
