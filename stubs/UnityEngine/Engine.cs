@@ -62,14 +62,14 @@ namespace UnityEngine
 
         static void Broadcast(string message)
         {
-            List<MonoBehaviour> waiting;
-            while ((waiting = Behaviours().FindAll(b => !b.started)).Count > 0)
-                foreach (var b in waiting)
+            List<MonoBehaviour> all;
+            while ((all = Behaviours()).Exists(b => !b.started))
+                foreach (var b in all.FindAll(b => !b.started))
                 {
                     b.started = true;
                     Call(b, "Start", null);
                 }
-            foreach (var b in Behaviours())
+            foreach (var b in all)
                 if (b.enabled && b.gameObject.activeInHierarchy)
                     Call(b, message, null);
         }

@@ -107,15 +107,18 @@ namespace UnityEngine
             {
                 if (bodies[i] is null || all[i] is not CircleCollider2D a)
                     continue;
+                Vector2 pa = a.transform.position;
                 for (var j = 0; j < all.Count; j++)
                 {
                     var b = all[j];
                     if (ReferenceEquals(b.gameObject, a.gameObject) || bodies[j] is not null && j < i)
                         continue;
-                    var depth = Depth(a.transform.position, a.radius, b, bodies[j] is null ? positions[j] : b.transform.position, out var n);
+                    var depth = Depth(pa, a.radius, b, bodies[j] is null ? positions[j] : b.transform.position, out var n);
+                    if (depth <= -Skin)
+                        continue;
                     var pair = (a, b);
                     var was = touching.Contains(pair);
-                    if (depth <= -Skin || depth <= 0 && !was)
+                    if (depth <= 0 && !was)
                         continue;
                     now.Add(pair);
                     if (a.isTrigger || b.isTrigger)
@@ -132,6 +135,7 @@ namespace UnityEngine
                     {
                         var share = bodies[j] is null ? depth : depth / 2;
                         Separate(bodies[i], n, share);
+                        pa = a.transform.position;
                         if (bodies[j] is not null)
                             Separate(bodies[j], -n, share);
                     }
