@@ -65,27 +65,27 @@ public class Hive : MonoBehaviour
     void SpawnDigger()
     {
 
-        GameObject dAnt = Instantiate(diggerPrefab, transform);
+        GameObject digger = Instantiate(diggerPrefab, transform);
 
-        dAnt.transform.position = transform.position + new Vector3(-1 * Grid.gridScale, 1 * Grid.gridScale);
+        digger.transform.position = transform.position + new Vector3(-1 * Grid.gridScale, 1 * Grid.gridScale);
     }
 
     void SpawnWolf()
     {
-        GameObject dAnt = Instantiate(wolfPrefab, transform);
+        GameObject wolf = Instantiate(wolfPrefab, transform);
 
-        dAnt.transform.position = transform.position + new Vector3(-1 * Grid.gridScale, 1 * Grid.gridScale);
-        dAnt.GetComponent<Wolf>().queen = Well.wellList[0];
-        dAnt.GetComponent<Wolf>().canDig = false;
+        wolf.transform.position = transform.position + new Vector3(-1 * Grid.gridScale, 1 * Grid.gridScale);
+        wolf.GetComponent<Wolf>().queen = Well.wellList[0];
+        wolf.GetComponent<Wolf>().canDig = false;
     }
 
     void SpawnDiggerWolf()
     {
-        GameObject dAnt = Instantiate(wolfPrefab, transform);
+        GameObject wolf = Instantiate(wolfPrefab, transform);
         
-        dAnt.transform.position = transform.position + new Vector3(-1 * Grid.gridScale, -1 * Grid.gridScale);
-        dAnt.GetComponent<Wolf>().queen = Well.wellList[0];
-        dAnt.GetComponent<Wolf>().canDig = true;
+        wolf.transform.position = transform.position + new Vector3(-1 * Grid.gridScale, -1 * Grid.gridScale);
+        wolf.GetComponent<Wolf>().queen = Well.wellList[0];
+        wolf.GetComponent<Wolf>().canDig = true;
     }
 
     public void Attack()

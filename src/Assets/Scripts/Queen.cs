@@ -53,9 +53,9 @@ public class Queen : MonoBehaviour
 
             Transform origin = Well.wellList[Well.wellList.Count - 1];
 
-            GameObject bee = Instantiate(builderPrefab, transform.parent);
+            GameObject builder = Instantiate(builderPrefab, transform.parent);
 
-            bee.transform.position = origin.position + new Vector3(.2f, .2f);
+            builder.transform.position = origin.position + new Vector3(.2f, .2f);
         }
     }
 
@@ -67,11 +67,11 @@ public class Queen : MonoBehaviour
 
             Transform origin = Well.wellList[Well.wellList.Count - 1];
 
-            GameObject bee = Instantiate(workerPrefab, transform.parent);
+            GameObject harvester = Instantiate(workerPrefab, transform.parent);
 
-            bee.transform.position = origin.position + new Vector3(.2f, .2f);
+            harvester.transform.position = origin.position + new Vector3(.2f, .2f);
 
-            bee.GetComponent<Harvester>().SetHome(transform);
+            harvester.GetComponent<Harvester>().SetHome(transform);
         }
     }
 
@@ -83,11 +83,11 @@ public class Queen : MonoBehaviour
 
             Transform origin = Well.wellList[Well.wellList.Count - 1];
 
-            GameObject bee = Instantiate(guardPrefab, transform.parent);
+            GameObject guard = Instantiate(guardPrefab, transform.parent);
 
-            bee.transform.position = origin.position + new Vector3(-.2f, -.2f);
+            guard.transform.position = origin.position + new Vector3(-.2f, -.2f);
 
-            bee.GetComponent<Guard>().SetHome(transform);
+            guard.GetComponent<Guard>().SetHome(transform);
         }
     }
 
