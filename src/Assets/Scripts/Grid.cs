@@ -157,7 +157,7 @@ public class Grid : MonoBehaviour {
         foreach (var w in Well.wellList) {
             var wPos = (Vector2)w.position;
             var wdir = (targetPos - w.position).normalized;
-            var wdist = (w.position - targetPos).magnitude; ;
+            var wdist = (w.position - targetPos).magnitude;
             var wrad = gridScale / 2f;
 
             ray = Physics2D.CircleCast(wPos, wrad, wdir, wdist, mask);
@@ -208,8 +208,8 @@ public class Grid : MonoBehaviour {
                                 var newWell = Instantiate(wellPrefab, transform);
                                 newWell.transform.position = c.transform.position;
                                 // leave paths of lumps back to the nearest well
-                                var gridScale = 14.0f;
-                                var count = (int)(((Vector2)c.transform.position - wellPos.Value).magnitude * gridScale);
+                                var lumpsPerUnit = 14.0f;
+                                var count = (int)(((Vector2)c.transform.position - wellPos.Value).magnitude * lumpsPerUnit);
                                 for (var i = 1; i < count; i++) {
                                     var newLump = Instantiate(lumpPrefab, transform);
                                     newLump.transform.position = (Vector2)wellPos + (((Vector2)c.transform.position - wellPos.Value) * i * 1.0f / count);
