@@ -77,11 +77,7 @@ namespace UnityEngine
         // Unity's built-in layers, and the one user layer of the project's settings.
         static readonly string[] layerNames = { "Default", "TransparentFX", "Ignore Raycast", null, "Water", "UI", null, null, "Wall" };
 
-        public int value;
-
         public static int NameToLayer(string layerName) => Array.IndexOf(layerNames, layerName);
-        public static implicit operator int(LayerMask mask) => mask.value;
-        public static implicit operator LayerMask(int value) => new LayerMask { value = value };
     }
 
     public static class Random

@@ -25,7 +25,7 @@ public class BadGuy : MonoBehaviour {
     }
 
     protected void SetClearDirection() {
-        var mask = (LayerMask)(1 << LayerMask.NameToLayer("Wall"));
+        var mask = 1 << LayerMask.NameToLayer("Wall");
         var found = false;
         var attempt = 6;
 

@@ -151,7 +151,7 @@ public class Grid : MonoBehaviour {
     Vector2? GetLineOfSightWell(Vector3 targetPos) {
         var closestWells = new List<Transform>();
 
-        var mask = (LayerMask)(1 << LayerMask.NameToLayer("Wall"));
+        var mask = 1 << LayerMask.NameToLayer("Wall");
         RaycastHit2D ray;
 
         foreach (var w in Well.wellList) {

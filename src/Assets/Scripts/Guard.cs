@@ -110,7 +110,7 @@ public class Guard : MonoBehaviour
     }
 
     void SetClearDirection() {
-        var mask = (LayerMask)(1 << LayerMask.NameToLayer("Wall"));
+        var mask = 1 << LayerMask.NameToLayer("Wall");
         var found = false;
         var attempt = 6;
 
