@@ -50,7 +50,7 @@ public class Guard : MonoBehaviour
         } else if(target != null) {
             direction = (target.position - transform.position).normalized;
         } else {
-            var minD = 10 * Grid.gridScale;
+            var minD = chaseRange * Grid.gridScale;
             foreach (var b in BadGuy.badGuyList) {
                 var d = (b.transform.position - transform.position).magnitude;
                 if (d < minD) {
@@ -65,7 +65,7 @@ public class Guard : MonoBehaviour
         if(Time.time > travelTimer) {
             if (adjusting) {
                 if (target != null) {
-                    var minD = 10 * Grid.gridScale;
+                    var minD = chaseRange * Grid.gridScale;
                     foreach (var b in BadGuy.badGuyList) {
                         var d = (b.transform.position - transform.position).magnitude;
                         if (d < minD) {
