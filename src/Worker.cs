@@ -39,7 +39,7 @@ public class Worker : MonoBehaviour
         }
     }
 
-    public virtual void Attack(Vector2 a)
+    public virtual void Attack(Vector2 angle)
     {
 
     }

@@ -20,7 +20,7 @@ public class BadGuy : MonoBehaviour {
         Destroy(gameObject);
     }
 
-    public virtual void Attack(Vector2 av) {
+    public virtual void Attack(Vector2 angle) {
         // Undefined in base Class
     }
 
