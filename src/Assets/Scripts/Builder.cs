@@ -66,9 +66,9 @@ public class Builder : Worker {
 
     void OnTriggerEnter2D(Collider2D coll) {
         if (coll.transform.parent != null) {
-            var c = coll.transform.parent.GetComponent<Cell>();
-            if (c && c.isTarget) {
-                workingOn = c;
+            var cell = coll.transform.parent.GetComponent<Cell>();
+            if (cell && cell.isTarget) {
+                workingOn = cell;
                 travelTimer = Time.time + workDuration;
             }
         }

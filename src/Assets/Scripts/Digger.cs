@@ -47,10 +47,10 @@ public class Digger : BadGuy {
         }
 
         if (collision.collider.transform.parent != null) {
-            var c = collision.collider.transform.parent.GetComponent<Cell>();
-            if (c != null && !c.isStone && Random.value > 0.5f) {
+            var cell = collision.collider.transform.parent.GetComponent<Cell>();
+            if (cell != null && !cell.isStone && Random.value > 0.5f) {
                 rb.AddForce(collision.relativeVelocity * -5f);
-                digTarget = c;
+                digTarget = cell;
                 travelTimer = Time.time + digDuration;
             } else {
                 rb.AddForce(collision.relativeVelocity * -5f);
