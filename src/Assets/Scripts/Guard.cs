@@ -146,18 +146,18 @@ public class Guard : MonoBehaviour
     }
 
     void OnTriggerEnter2D(Collider2D coll) {
-        var h = coll.GetComponent<Queen>();
+        var q = coll.GetComponent<Queen>();
         var w = coll.GetComponent<Well>();
-        var m = coll.GetComponent<Hive>();
+        var hive = coll.GetComponent<Hive>();
 
-        if (h != null || w != null) {
+        if (q != null || w != null) {
             health = maxHealth;
-        } else if (m != null) {
+        } else if (hive != null) {
             rb.AddForce(-direction * speed * 30);
             adjusting = true;
             direction = -direction;
             travelTimer = Time.time + travelDuration / 4;
-            m.Attack();
+            hive.Attack();
         }
     }
 
